@@ -1,0 +1,7 @@
+using Microsoft.AspNetCore.Components;
+
+namespace LoginService.Shared;
+
+public partial class MainLayout : LayoutComponentBase
+{
+}
