@@ -26,32 +26,40 @@ public class Program
             .RetryAsync(3);
     }
 
+    /// <summary>
+    /// The app's services, as Main registers them.
+    /// </summary>
+    public static void ConfigureServices(IServiceCollection services)
+    {
+        // The retry policy applies only to clients created under this name, not to other
+        // HttpClient instances.
+        services
+            .AddHttpClient("JwtTokenHandler", httpClient => { })
+            .AddPolicyHandler(GetRetryPolicy());
+
+        services.AddSingleton<IPushMessageService, PushMessageService>();
+        services.AddSingleton<IClientConfiguration, ClientConfiguration>();
+        services.AddSingleton<IJsonClientFactory, JsonClientFactory>();
+
+        // Scoped services live for the whole session in WebAssembly, so in practice they behave
+        // like singletons per browser tab.
+        services.AddScoped<IAuthRouterService, AuthRouterService>();
+        services.AddScoped<IFido2AuthenticationHandler, JsFidoAuthenticationHandler>();
+        services.AddScoped<IAuthService, AuthService>();
+        services.AddScoped<IAuthServiceConfiguration, AuthServiceConfiguration>();
+        
+        services.AddScoped<LocalizationServiceFactory>();
+        services.AddScoped<ILocalizationServiceFactoryConfiguration, LocalizationServiceFactoryConfiguration>();
+        services.AddBlazoredToast();
+        services.AddBlazoredLocalStorage();
+    }
+
     public static async Task Main(string[] args)
     {
         var builder = WebAssemblyHostBuilder.CreateDefault(args);
         builder.RootComponents.Add<App>("#app");
 
-        // The retry policy applies only to clients created under this name, not to other
-        // HttpClient instances.
-        builder.Services
-            .AddHttpClient("JwtTokenHandler", httpClient => { })
-            .AddPolicyHandler(GetRetryPolicy());
-
-        builder.Services.AddSingleton<IPushMessageService, PushMessageService>();
-        builder.Services.AddSingleton<IClientConfiguration, ClientConfiguration>();
-        builder.Services.AddSingleton<IJsonClientFactory, JsonClientFactory>();
-
-        // Scoped services live for the whole session in WebAssembly, so in practice they behave
-        // like singletons per browser tab.
-        builder.Services.AddScoped<IAuthRouterService, AuthRouterService>();
-        builder.Services.AddScoped<IFido2AuthenticationHandler, JsFidoAuthenticationHandler>();
-        builder.Services.AddScoped<IAuthService, AuthService>();
-        builder.Services.AddScoped<IAuthServiceConfiguration, AuthServiceConfiguration>();
-        
-        builder.Services.AddScoped<LocalizationServiceFactory>();
-        builder.Services.AddScoped<ILocalizationServiceFactoryConfiguration, LocalizationServiceFactoryConfiguration>();
-        builder.Services.AddBlazoredToast();
-        builder.Services.AddBlazoredLocalStorage();
+        ConfigureServices(builder.Services);
         await builder.Build().RunAsync();
     }
     

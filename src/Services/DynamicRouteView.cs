@@ -1,4 +1,3 @@
-using LoginService.Client;
 using LoginService.Shared;
 using Zalrorel.Client.LoginClient;
 using Microsoft.AspNetCore.Components;

@@ -1,0 +1,9 @@
+namespace LoginService.Services
+{
+    public interface IPushMessageService
+    {
+        bool IsConnected { get; }
+
+        event Action<OnPushMessageReceived>? OnPushMessageReceived;
+    }
+}
