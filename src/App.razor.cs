@@ -24,8 +24,8 @@ public partial class App
         if (string.IsNullOrEmpty(apiVersion))
         {
             NavigationManager.NavigateTo("not-found");
+            return;
         }
-        // Reached even after that redirect, since NavigateTo does not stop this method.
         Logger.LogInformation($"Connected to backend API version: '{apiVersion}'");
     }
 }

@@ -17,6 +17,8 @@ using LoginService.Services;
 
 namespace LoginService.Pages
 	{
+	[Route("auth/{*SelectedMethodAndPath}")]
+	[DynamicLayout]
 	public class Auth : ComponentBase
 		{
 		[Parameter]
@@ -53,7 +55,7 @@ namespace LoginService.Pages
 		public AuthResponse? AuthModel { get; set; }
 		public bool InProgress { get; set; }
 
-		public String LoadingMessage => LocalizationService.GetString("auth-loading-message", "Loading...");
+		public String LoadingMessage => LocalizationService?.GetString("auth-loading-message", "Loading...") ?? "Loading...";
 
 		public String RememberMeMessage => LocalizationService.GetString("auth-form-remember-me", "Remember me");
 
@@ -249,9 +251,9 @@ namespace LoginService.Pages
 		#region UI Render Tree
 		protected override void BuildRenderTree(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
 			{
-			// AuthModel stays null until the first AuthAsync answer arrives, so only the loading
-			// text is shown during startup.
-			if (AuthModel == null)
+			// AuthModel is created empty when the first request is sent, and has no attributes until
+			// the first AuthAsync answer arrives, so only the loading text is shown during startup.
+			if (AuthModel?.ChallengeAttributes == null)
 				{
 				__builder.OpenElement(0, "p");
 				__builder.OpenElement(1, "em");

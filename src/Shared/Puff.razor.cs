@@ -10,11 +10,8 @@ public partial class Puff
 
     public ILocalizationService LocalizationService { get; set; }
 
-    /// <summary>
-    /// These read LocalizationService, which is null until OnInitializedAsync completes.
-    /// </summary>
-    string PuffTitle => LocalizationService.GetString("puff-content-title");
-    string PuffText => LocalizationService.GetString("puff-content-text");
+    string PuffTitle => LocalizationService?.GetString("puff-content-title");
+    string PuffText => LocalizationService?.GetString("puff-content-text");
 
     /// <summary>
     /// Unlike Header and Footer, this always loads, whether or not a tenant is found.

@@ -34,8 +34,8 @@ namespace Zalrorel.Client.LoginClient.Localization
     }
 
     /// <summary>
-    /// Looks texts up in one flat table of keys (the key scheme is in the README). A method's and
-    /// an attribute's texts are empty when missing; other keys fall back to the key itself.
+    /// Looks texts up in one flat table of keys (the key scheme is in the README); a missing text is
+    /// empty unless the caller gives a fallback.
     /// </summary>
     public class LocalizationService : ILocalizationService
     {
@@ -46,7 +46,7 @@ namespace Zalrorel.Client.LoginClient.Localization
             _texts = texts;
         }
 
-        public string GetString(string key) => GetString(key, key);
+        public string GetString(string key) => GetString(key, string.Empty);
 
         public string GetString(string key, string fallback) => _texts.TryGetValue(key, out var text) ? text : fallback;
 
