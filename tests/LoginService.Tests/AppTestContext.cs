@@ -54,6 +54,7 @@ public class FakeBackend : HttpMessageHandler
             {
               "method-list-title": "Välj", "method-pwd-title": "Lösenord", "method-bankid-title": "BankID",
               "method-pwd-back": "Tillbaka", "method-pwd-submit": "Logga in", "method-pwd-cancel": "Avbryt",
+              "method-bankid-submit": "Starta", "method-fido2-submit": "Fortsätt",
               "attr-pwd-username-type": "text", "attr-pwd-username-name": "Användarnamn",
               "attr-pwd-password-type": "password", "attr-bankid-qr-type": "image",
               "method-pwd-message-wrong": "Fel lösenord", "method-pwd-message-empty": "Fyll i",
@@ -72,6 +73,7 @@ public class FakeBackend : HttpMessageHandler
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
+        await Task.Yield(); // an answer comes later, as over the network
         var path = request.RequestUri!.AbsolutePath;
         if (request.Method == HttpMethod.Post && path == "/ls/acme/auth")
         {
