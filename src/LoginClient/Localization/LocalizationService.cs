@@ -66,11 +66,11 @@ namespace Zalrorel.Client.LoginClient.Localization
 
         public string GetMethodInfoUriText(AuthMethod method) => GetMethodString(method, "info-uri-text");
 
-        public string GetAttributeInputType(AuthMethod method, AuthAttribute attribute) => GetString($"{attribute.Name}-type", string.Empty);
+        public string GetAttributeInputType(AuthMethod method, AuthAttribute attribute) => GetString($"{attribute.Name}-type");
 
-        public string GetAttributeName(AuthMethod method, AuthAttribute attribute) => GetString($"{attribute.Name}-name", string.Empty);
+        public string GetAttributeName(AuthMethod method, AuthAttribute attribute) => GetString($"{attribute.Name}-name");
 
-        public string GetAttributePlaceHolder(AuthMethod method, AuthAttribute attribute) => GetString($"{attribute.Name}-placeholder", string.Empty);
+        public string GetAttributePlaceHolder(AuthMethod method, AuthAttribute attribute) => GetString($"{attribute.Name}-placeholder");
 
         /// <summary>
         /// A server message is a key under its method; one with no text is shown as it came.
@@ -78,6 +78,6 @@ namespace Zalrorel.Client.LoginClient.Localization
         public string GetLocalizedAuthMethodMessage(AuthMethod method, string? message) =>
             string.IsNullOrEmpty(message) ? string.Empty : GetString($"method-{method.Id}-message-{message}", message);
 
-        private string GetMethodString(AuthMethod method, string name) => GetString($"method-{method.Id}-{name}", string.Empty);
+        private string GetMethodString(AuthMethod method, string name) => GetString($"method-{method.Id}-{name}");
     }
 }
