@@ -108,11 +108,19 @@ namespace LoginService.Pages
 
 		/// <summary>
 		/// async void because Timers.Timer raises Elapsed from a pool thread and cannot await a
-		/// handler; exceptions thrown here are not observed by the component.
+		/// handler; the poll runs on the renderer's dispatcher, and its exceptions go to the
+		/// renderer as those of an event handler do.
 		/// </summary>
 		private async void PollTimerExpired_(Object? sender, System.Timers.ElapsedEventArgs e)
 			{
-			await this.AuthenticateEx(false, null);
+			try
+				{
+				await this.InvokeAsync(() => this.AuthenticateEx(false, null));
+				}
+			catch (Exception x)
+				{
+				await this.DispatchExceptionAsync(x);
+				}
 			}
 
 		/// <summary>

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Net;
 using System.Net.Http.Json;
 using Bunit;
@@ -96,18 +95,4 @@ public class FakePushMessages : IPushMessageService
     public void Push(string message) => OnPushMessageReceived?.Invoke(new OnPushMessageReceived { PushMessage = new PushMessage { Message = message } });
 
     public bool HasSubscribers => OnPushMessageReceived != null;
-}
-
-/// <summary>
-/// Runs a timer's ticks on the renderer's dispatcher, as the browser's single thread does.
-/// </summary>
-public class DispatcherInvoke(Dispatcher dispatcher) : ISynchronizeInvoke
-{
-    public bool InvokeRequired => true;
-
-    public IAsyncResult BeginInvoke(Delegate method, object?[]? args) => dispatcher.InvokeAsync(() => method.DynamicInvoke(args));
-
-    public object? EndInvoke(IAsyncResult result) => null;
-
-    public object? Invoke(Delegate method, object?[]? args) => method.DynamicInvoke(args);
 }

@@ -65,7 +65,6 @@ public class PageTests : AppTestContext
         Backend.AuthAnswers.Enqueue(Answer("bankid", AuthState.Success));
 
         var cut = RenderAuth("bankid");
-        cut.Instance.PollTimer.SynchronizingObject = new DispatcherInvoke(Renderer.Dispatcher);
         cut.Find("[id='auth.submitButton']").Click();
 
         Assert.Equal("/ls/acme/assets/images/qr.svg", cut.WaitForElement("img").GetAttribute("src"));
