@@ -19,7 +19,7 @@ namespace LoginService.Pages
 	{
 	[Route("auth/{*SelectedMethodAndPath}")]
 	[DynamicLayout]
-	public class Auth : ComponentBase
+	public class Auth : ComponentBase, IDisposable
 		{
 		[Parameter]
 		public String? SelectedMethodAndPath { get; set; }
@@ -121,6 +121,16 @@ namespace LoginService.Pages
 				{
 				await this.DispatchExceptionAsync(x);
 				}
+			}
+
+		/// <summary>
+		/// Leaving the page ends polling; a poll answer still on its way re-arms a timer that no
+		/// longer calls back.
+		/// </summary>
+		public void Dispose()
+			{
+			this.PollTimer.Elapsed -= this.PollTimerExpired_;
+			this.PollTimer.Stop();
 			}
 
 		/// <summary>
@@ -356,7 +366,7 @@ namespace LoginService.Pages
 							__builder.AddAttribute(44, "tabindex", "-1"); // Don't allow to focus this checkbox
 							__builder.AddAttribute(45, "type", "checkbox");
 							__builder.AddAttribute(46, "autocomplete", "off");
-							__builder.AddAttribute(47, "id", attribute.Persisted);
+							__builder.AddAttribute(47, "id", $"{attribute.Name}-persisted");
 							__builder.AddAttribute(48, "checked", BindConverter.FormatValue(attribute.Persisted));
 							__builder.AddAttribute(49, "onchange", EventCallback.Factory.CreateBinder(this, __value => attribute.Persisted = __value, attribute.Persisted));
 
