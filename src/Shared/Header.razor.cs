@@ -67,9 +67,9 @@ public partial class Header
         
         // Falls back to "default" when no locale has been stored yet.
         var locale = await LocalStore.GetItemAsStringAsync("logon-service-current-locale") ?? "default";
-        // An unknown stored Id sets SelectedLocale to null, which breaks the markup and
-        // GetOtherLocalizations, since both read SelectedLocale.Id.
-        SelectedLocale = await ChangeLocale(locale);
+        // An unknown or empty stored Id keeps the default SelectedLocale, since the markup and
+        // GetOtherLocalizations both read SelectedLocale.Id.
+        SelectedLocale = await ChangeLocale(locale) ?? SelectedLocale;
     }
 
     /// <summary>

@@ -188,6 +188,16 @@ public class PageTests : AppTestContext
     }
 
     [Fact]
+    public async Task Header_shows_the_default_locale_when_the_stored_one_is_unknown()
+    {
+        Stored("logon-service-current-locale", "xx");
+        await FindTenant();
+        var cut = Render<Header>();
+
+        cut.WaitForAssertion(() => Assert.Equal(["default", "en"], cut.FindAll("option").Select(o => o.GetAttribute("value"))));
+    }
+
+    [Fact]
     public async Task Footer_shows_complete_links_and_the_columns_that_have_a_header()
     {
         await FindTenant();
