@@ -42,18 +42,25 @@ namespace LoginService.Services
 
         public event Action<OnPushMessageReceived>? OnPushMessageReceived;
 
-        private void Start_()
+        private async void Start_()
         {
-            // Execute takes the async lambda as a plain action and does not wait for it, so
-            // exceptions thrown after its first await never reach the retry.
-            Policy.Handle<HttpRequestException>()
-                .Retry()
-                .Execute(async () =>
-                {
-                    _logger.LogInformation($"Starting hub connection service '{_clientConfiguration.PushMessageHubUri}' with connection Id '{_hubConnection.ConnectionId}'");
+            // The async policy awaits each start, so a failed one is retried once; a start that still
+            // fails is logged here, as nothing waits for this method.
+            try
+            {
+                await Policy.Handle<HttpRequestException>()
+                    .RetryAsync()
+                    .ExecuteAsync(async () =>
+                    {
+                        _logger.LogInformation($"Starting hub connection service '{_clientConfiguration.PushMessageHubUri}' with connection Id '{_hubConnection.ConnectionId}'");
 
-                    await _hubConnection.StartAsync();
-                });
+                        await _hubConnection.StartAsync();
+                    });
+            }
+            catch (Exception x)
+            {
+                _logger.LogError(x, $"Could not start hub connection service '{_clientConfiguration.PushMessageHubUri}'");
+            }
         }
 
         private async void Stop_()

@@ -1,7 +1,10 @@
+using System.Net;
+using System.Net.Sockets;
 using Bunit;
 using LoginService.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using Zalrorel.Client.LoginClient;
 using Zalrorel.Client.LoginClient.Authentication;
 using Zalrorel.Client.LoginClient.Localization;
@@ -106,6 +109,36 @@ public class ClientLibraryTests : AppTestContext
         Assert.Null(await configuration.GetApiVersion());
         Assert.False(configuration.TenantFound);
         Assert.Null(configuration.ApiVersion);
+    }
+
+    [Fact]
+    public void PushMessageService_retries_a_hub_that_fails_to_start_once()
+    {
+        var hub = new TcpListener(IPAddress.Loopback, 0);
+        hub.Start();
+        var attempts = 0;
+        _ = Task.Run(async () =>
+        {
+            while (true)
+            {
+                using var client = await hub.AcceptTcpClientAsync();
+                await client.GetStream().ReadAsync(new byte[4096]);
+                attempts++;
+                await client.GetStream().WriteAsync("HTTP/1.1 500 Internal Server Error\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"u8.ToArray());
+            }
+        });
+        var address = new Address($"http://127.0.0.1:{((IPEndPoint)hub.LocalEndpoint).Port}/");
+
+        var service = new PushMessageService(NullLogger<PushMessageService>.Instance, new ClientConfiguration(NullLogger<ClientConfiguration>.Instance, Get<IHttpClientFactory>(), address));
+
+        Assert.True(SpinWait.SpinUntil(() => attempts == 2, TimeSpan.FromSeconds(10)));
+        Assert.False(service.IsConnected);
+        hub.Stop();
+    }
+
+    class Address : NavigationManager
+    {
+        public Address(string baseUri) => Initialize(baseUri, baseUri + "?tenant=acme");
     }
 
     [Theory]
