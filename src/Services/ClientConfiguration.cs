@@ -112,6 +112,7 @@ namespace LoginService.Services
             }
             catch (Exception x)
             {
+                Logger.LogError(x, $"Could not read the api version from '{ApiVersionUri}'");
                 ApiVersion = null;
                 TenantFound = false;
             }
