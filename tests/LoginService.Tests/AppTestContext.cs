@@ -37,6 +37,11 @@ public abstract class AppTestContext : BunitContext
 
     protected IEnumerable<object?[]> Calls(string identifier) =>
         JSInterop.Invocations.Where(i => i.Identifier == identifier).Select(i => i.Arguments.ToArray());
+
+    /// <summary>
+    /// Navigation, storage and the hub render nothing, so waits on them look at them directly.
+    /// </summary>
+    protected static void Eventually(Func<bool> condition) => Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10)));
 }
 
 /// <summary>

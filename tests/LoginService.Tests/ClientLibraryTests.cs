@@ -131,7 +131,7 @@ public class ClientLibraryTests : AppTestContext
 
         var service = new PushMessageService(NullLogger<PushMessageService>.Instance, new ClientConfiguration(NullLogger<ClientConfiguration>.Instance, Get<IHttpClientFactory>(), address));
 
-        Assert.True(SpinWait.SpinUntil(() => attempts == 2, TimeSpan.FromSeconds(10)));
+        Eventually(() => attempts == 2);
         Assert.False(service.IsConnected);
         hub.Stop();
     }

@@ -16,11 +16,6 @@ public class PageTests : AppTestContext
 
     static AuthAttribute Attribute(string name, string? value = null) => new() { Name = name, Value = value };
 
-    /// <summary>
-    /// Navigation renders nothing, so waits on the address and on storage look at them directly.
-    /// </summary>
-    static void Eventually(Func<bool> condition) => Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10)));
-
     IRenderedComponent<Auth> RenderAuth(string method)
     {
         // As in the app, the header has loaded the texts before the page starts.
