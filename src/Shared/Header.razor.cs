@@ -29,7 +29,7 @@ public partial class Header
     public LocalizationServiceFactory LocalizationServiceFactory { get; set; }
 
     [Inject]
-    public IJSRuntime JsRuntimeX { get; set; }
+    public IJSRuntime JsRuntime { get; set; }
 
     public ILocalizationService LocalizationService { get; set; }
 
@@ -59,7 +59,7 @@ public partial class Header
         LocalizationService = await LocalizationServiceFactory.GetLocalizationService();
 
         var pageTitle = LocalizationService.GetString("page-title");
-        await JsRuntimeX.InvokeVoidAsync("blazorSetTitle", pageTitle);
+        await JsRuntime.InvokeVoidAsync("blazorSetTitle", pageTitle);
             
         var logoUri = LocalizationService.GetString("header-logo-uri", string.Empty);
         // The built-in logo is used when the localized text gives no logo URI.
