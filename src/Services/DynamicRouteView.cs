@@ -17,7 +17,7 @@ namespace LoginService.Services
         {
             // Starts from the page's own Layout attribute or DefaultLayout; a DynamicLayout page
             // overrides this below.
-            var pageLayoutTypeName = RouteData.PageType.GetCustomAttribute<LayoutAttribute>()?.LayoutType ?? DefaultLayout;
+            var pageLayoutType = RouteData.PageType.GetCustomAttribute<LayoutAttribute>()?.LayoutType ?? DefaultLayout;
 
             string? selectedCSS = null;
 
@@ -27,7 +27,7 @@ namespace LoginService.Services
                 // any tenant
                 if (ClientConfiguration.TenantFound == true)
                 {
-                    pageLayoutTypeName = typeof(MainLayout);
+                    pageLayoutType = typeof(MainLayout);
 
                     // The tenant is escaped because it comes from the address and ends up inside a
                     // link href.
@@ -35,10 +35,10 @@ namespace LoginService.Services
                 }
                 else
                 {
-                    pageLayoutTypeName = typeof(MinimalLayout);
+                    pageLayoutType = typeof(MinimalLayout);
                 }
 
-                Logger.LogInformation($"pageLayoutTypeName: '{pageLayoutTypeName.FullName}' selectedCSS: '{selectedCSS}'");
+                Logger.LogInformation($"pageLayoutTypeName: '{pageLayoutType.FullName}' selectedCSS: '{selectedCSS}'");
             }
 
             // Reuses the RouteView's own page-rendering delegate so the page receives its route
@@ -47,7 +47,7 @@ namespace LoginService.Services
 
             // local layout
             builder.OpenComponent(0, typeof(LayoutView));
-            builder.AddAttribute(1, nameof(LayoutView.Layout), pageLayoutTypeName);
+            builder.AddAttribute(1, nameof(LayoutView.Layout), pageLayoutType);
             builder.AddAttribute(2, nameof(LayoutView.ChildContent), renderPageDelegate);
             builder.CloseComponent();
 
