@@ -101,9 +101,7 @@ namespace LoginService.Pages
 
 			this.LocalizationService = await this.LocalizationServiceFactory.GetLocalizationService();
 
-			var startupParams = ClientConfiguration.StartupParams;
-
-			await this.AuthenticateEx(false, startupParams);
+			await this.AuthenticateEx(false, ClientConfiguration.StartupParams);
 			}
 
 		/// <summary>
@@ -213,8 +211,7 @@ namespace LoginService.Pages
 				// inside the app.
 				await this.LocalStore.RemoveItemAsync("last-login-method"); // Remove any previous setting
 
-				var uri = this.AuthModel.LaunchUri!;
-				this.NavigationManager.NavigateTo(uri, true);
+				this.NavigationManager.NavigateTo(this.AuthModel.LaunchUri!, true);
 				}
 
 			if (this.AuthModel.PollServer)

@@ -24,9 +24,7 @@ namespace LoginService.Services
         /// </summary>
         public async Task<string> ProcessFidoLogin(string fidoLoginChallenge)
         {
-            var checkResponse = await _jsRuntime.InvokeAsync<string>("handleFidoLogin", fidoLoginChallenge);
-
-            return checkResponse;
+            return await _jsRuntime.InvokeAsync<string>("handleFidoLogin", fidoLoginChallenge);
         }
 
         /// <summary>
@@ -34,9 +32,7 @@ namespace LoginService.Services
         /// </summary>
         public async Task<string> ProcessFidoAttestation(string fidoAttestationChallenge)
         {
-            var fidoResponse = await _jsRuntime.InvokeAsync<string>("handleFidoAttestation", fidoAttestationChallenge);
-
-            return fidoResponse;
+            return await _jsRuntime.InvokeAsync<string>("handleFidoAttestation", fidoAttestationChallenge);
         }
     }
 }

@@ -31,9 +31,7 @@ namespace LoginService.Services
             // BaseAddress is set on the client just created, before any request is made.
             httpClient.BaseAddress = baseUri;
 
-            var jsonClient = new JsonClient(httpClient);
-
-            return jsonClient;
+            return new JsonClient(httpClient);
         }
     }
 }
